@@ -216,10 +216,12 @@ public class JobTests
         Assert.Contains("..heartbreak..", Texts());
         Host.Play(61 * 60);
         Assert.Contains("...existence...", Texts());
+        Assert.Equal(3, Texts().Count(t => t == "fire to join"));
         Assert.Contains("play track2", output.ToString());
         Assert.Contains("play track3", output.ToString());
         Host.Play(65 * 60);
         Assert.Contains("~complete~", Texts());
+        Assert.Equal(3, Texts().Count(t => t == "fire to join"));
         Host.Play(9 * 60);
         Assert.NotNull(One<BulletSpawner>());
         Host.Play(60);

@@ -32,7 +32,9 @@ namespace UnityEngine
                         } else if (v is Object[] a){
                             a = (Object[])a.Clone();
                             for (int i = 0; i < a.Length; i++){
-                                if (a[i] != null && map.ContainsKey(a[i])) a[i] = map[a[i]];
+                                if (a[i] != null && map.ContainsKey(a[i])){
+                                    a[i] = map[a[i]];
+                                }
                             }
                             f.SetValue(c, a);
                         }
@@ -329,10 +331,11 @@ namespace UnityEngine
         static void Send(string method, object arg, bool start = false, GameObject only = null){
             foreach (GameObject g in only != null ? new[]{ only } : objects.Where(g => g.activeInHierarchy).ToArray()){
                 foreach (MonoBehaviour b in g.components.OfType<MonoBehaviour>().ToArray()){
-                    if (start){
-                        if (b.started) continue;
-                        b.started = true;
+                    // Start runs once, before a script's first update.
+                    if (start && b.started){
+                        continue;
                     }
+                    b.started |= start;
                     var key = (b.GetType(), method);
                     if (!methods.TryGetValue(key, out MethodInfo m)){
                         methods[key] = m = b.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);

@@ -3,7 +3,6 @@
 // see or hear is printed as one line.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Reflection;
 
@@ -27,13 +26,13 @@ namespace UnityEngine
                 for (Type t = c.GetType(); t != typeof(Component); t = t.BaseType){
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)){
                         object v = f.GetValue(c);
-                        if (v is Object o && map.ContainsKey(o)){
-                            f.SetValue(c, map[o]);
+                        if (v is Object o && map.TryGetValue(o, out Object copy)){
+                            f.SetValue(c, copy);
                         } else if (v is Object[] a){
                             a = (Object[])a.Clone();
                             for (int i = 0; i < a.Length; i++){
-                                if (a[i] != null && map.ContainsKey(a[i])){
-                                    a[i] = map[a[i]];
+                                if (a[i] != null && map.TryGetValue(a[i], out Object item)){
+                                    a[i] = item;
                                 }
                             }
                             f.SetValue(c, a);

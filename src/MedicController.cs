@@ -149,7 +149,7 @@ public class MedicController : MonoBehaviour
         particles.transform.localScale *= 5;
         particles.Emit(80);
         particles.gameObject.GetComponent<AudioSource>().PlayOneShot(explode);
-        Destroy(particles, 10);
+        Destroy(particles.gameObject, 10);
         // Frees the slot and colour so the player can join again.
         spawner.Remove(this);
         Destroy(gameObject);

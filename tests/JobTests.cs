@@ -188,8 +188,11 @@ public class JobTests
         }
         Assert.False(ship);
         Assert.Contains("emit 20\nemit 80\nplay explode", output.ToString());
-        Assert.NotNull(One<ParticleSystem>());
+        GameObject burst = One<ParticleSystem>().gameObject;
         Assert.Empty(One<MedicSpawner>().usedSlots);
+        // The burst, sound and all, is gone 10 s later.
+        Host.Play(601);
+        Assert.False(burst);
     }
 
     [Fact]

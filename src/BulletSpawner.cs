@@ -75,7 +75,7 @@ public class BulletSpawner : MonoBehaviour
             level = Mathf.Max(0, level - 1);
             LevelUp();
         } else {
-            continueCountdown = 5;
+            continueCountdown = maxContinueCountdown;
         }
 
         // Reached only after the final banner's pause, once level has gone past 3.

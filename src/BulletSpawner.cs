@@ -105,25 +105,25 @@ public class BulletSpawner : MonoBehaviour
         // Level time zero begins when the pause ends.
         startTime = Time.time + levelPause;
 
-        GameObject ln = Instantiate(levelnamePrefab, Vector3.forward * 8, levelnamePrefab.transform.rotation);
+        GameObject levelName = Instantiate(levelnamePrefab, Vector3.forward * 8, levelnamePrefab.transform.rotation);
         // level is still the pre-increment index here (0 to 3), while Update's checks see 1 to 4.
-        ln.GetComponent<TextMeshPro>().text = levelnames[level];
-        ln.GetComponent<Rigidbody>().velocity = Vector3.back * 3;
+        levelName.GetComponent<TextMeshPro>().text = levelnames[level];
+        levelName.GetComponent<Rigidbody>().velocity = Vector3.back * 3;
         if (level < musicTracks.Length){
             sound.clip = musicTracks[level];
             sound.Play();
         }
 
         if (level < 3){
-            GameObject ln2 = Instantiate(joinTextPrefab, Vector3.forward * 6.5f, joinTextPrefab.transform.rotation);
-            ln2.GetComponent<Rigidbody>().velocity = Vector3.back * 3;
+            GameObject joinText = Instantiate(joinTextPrefab, Vector3.forward * 6.5f, joinTextPrefab.transform.rotation);
+            joinText.GetComponent<Rigidbody>().velocity = Vector3.back * 3;
             // The reset warning shows only from 3 down.
             if (continueCountdown <= 3){
-                ln2.GetComponent<TextMeshPro>().text = "fire to join\nreset in " + continueCountdown;
+                joinText.GetComponent<TextMeshPro>().text = "fire to join\nreset in " + continueCountdown;
             }
         } else {
             levelPause = 10;
-            ln.GetComponent<Rigidbody>().velocity = Vector3.back * 2;
+            levelName.GetComponent<Rigidbody>().velocity = Vector3.back * 2;
         }
         
         level++;

@@ -116,9 +116,8 @@ public class MedicController : MonoBehaviour
         // Hit n hides shards[n-1]. Hits beyond the shard count still add damage with no visual
         // change.
         if (damage > 0 && damage <= shards.Length){
-            GameObject shard = shards[damage - 1];
             particles.Emit(20);
-            shard.SetActive(false);
+            shards[damage - 1].SetActive(false);
         }
 
         if (damage >= maxDamage){

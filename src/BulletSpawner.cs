@@ -133,8 +133,8 @@ public class BulletSpawner : MonoBehaviour
     }
 
     void Level1(){
-        // Truncated to whole seconds: at 10.9 s time is 10, so a bound like <= 10 lasts until 11
-        // s.
+        // Truncated to whole seconds: at 10.9 s time is 10, so a bound like <= 10 lasts until
+        // 11 s.
         int time = (int)(Time.time - startTime);
 
         if (time <= 10){
